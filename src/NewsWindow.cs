@@ -38,6 +38,7 @@ namespace Metin2Patcher
             // Must run after Size is set, because the region is cut from the current Width and
             // Height. A later resize does not update it.
             ApplyRoundedCorners();
+            EnableWindowDragging();
             CreateControls();
         }
 
