@@ -1260,6 +1260,8 @@ namespace Metin2Patcher
                                 DisplayNewsItem(currentEventItem, "Events");
                             }
                         }
+
+                        ShowNewsWindow(newsItems);
                     }
                     else
                     {
