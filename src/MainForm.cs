@@ -61,6 +61,7 @@ namespace Metin2Patcher
             // isGameVerified starts false, so Play starts disabled and shows the NotVerified
             // message until MainForm_Load replaces the text.
             UpdatePlayButtonState();
+            statusLabel.Text = PatcherConfig.Messages.NotVerified;
         }
 
         /// <summary>
@@ -985,11 +986,6 @@ namespace Metin2Patcher
                 {
                     playButton.Enabled = false;
                 }
-            }
-            
-            if (!isGameVerified)
-            {
-                statusLabel.Text = PatcherConfig.Messages.NotVerified;
             }
         }
 
