@@ -38,20 +38,21 @@ namespace Metin2Patcher
 
         public async Task CheckForUpdatesAsync()
         {
-            List<PatchFile> outdated;
+            List<PatchFile> outdated = null;
             try
             {
                 string json = await httpClient.GetStringAsync(PatcherConfig.ServerUrl + "/api/files.php").ConfigureAwait(false);
                 var jsonOptions = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
                 var files = JsonSerializer.Deserialize<List<PatchFile>>(json, jsonOptions);
-                if (files == null || files.Count == 0)
-                {
-                    VerificationCompleted?.Invoke(false, false);
-                    return;
-                }
-                outdated = files.Where(f => !IsUpToDate(f)).ToList();
+                if (files != null && files.Count > 0)
+                    outdated = files.Where(f => !IsUpToDate(f)).ToList();
             }
             catch (Exception)
+            {
+                // An unreachable server or an unreadable list fails the check like an empty list.
+            }
+
+            if (outdated == null)
             {
                 VerificationCompleted?.Invoke(false, false);
                 return;
@@ -124,7 +125,7 @@ namespace Metin2Patcher
             using (var md5 = MD5.Create())
             using (FileStream stream = info.OpenRead())
             {
-                string hash = BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", "").ToLowerInvariant();
+                string hash = BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", "");
                 return string.Equals(hash, file.Hash, StringComparison.OrdinalIgnoreCase);
             }
         }
