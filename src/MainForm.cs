@@ -1134,8 +1134,9 @@ namespace Metin2Patcher
             var now = DateTime.Now;
             // Calls arriving within PROGRESS_UPDATE_INTERVAL_MS (100 ms) of the last accepted one
             // are dropped. The "Found ..." and "Ready" messages are exempt because they carry
-            // state changes. The timestamp is taken on the calling thread, before marshalling.
-            if ((now - lastProgressUpdate).TotalMilliseconds < PROGRESS_UPDATE_INTERVAL_MS && 
+            // state changes. The timestamp is taken on the calling thread, before marshalling, and
+            // the marshalled call is not checked again.
+            if (this.InvokeRequired && (now - lastProgressUpdate).TotalMilliseconds < PROGRESS_UPDATE_INTERVAL_MS && 
                 !currentFile.StartsWith("Found ") && currentFile != "Ready")
                 return;
                 

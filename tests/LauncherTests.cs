@@ -191,6 +191,18 @@ namespace Metin2Patcher.Tests
             Assert.Contains("public static Size playButtonSize => new Size(210, 80);", code);
         }
 
+        [Fact]
+        public void DownloadProgressFromTheEngineThreadReachesTheLabels()
+        {
+            var form = Start();
+            WaitFor(() => Find(form, "statusLabel").Text == PatcherConfig.Messages.NoFilesOnServer);
+
+            var report = typeof(MainForm).GetMethod("OnProgressChanged", BindingFlags.Instance | BindingFlags.NonPublic);
+            System.Threading.Tasks.Task.Run(() => report.Invoke(form, new object[] { 40, 1.5, "pack/big.bin", 10L, 4L })).Wait();
+
+            WaitFor(() => Find(form, "statusLabel").Text == string.Format(PatcherConfig.Messages.Downloading, "big.bin"));
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
