@@ -461,9 +461,9 @@ namespace Metin2Patcher
                 return;
                 
             newsTitleLabel.Text = $"{type}: {item.Title}";
-            // DateTime.Parse uses the current culture and throws FormatException on text it cannot
-            // read. The output is the full month name, a two-digit day and a four-digit year.
-            newsDateLabel.Text = DateTime.Parse(item.Date).ToString("MMMM dd, yyyy");
+            // DateTime.TryParse uses the current culture; a date it cannot read is shown as given.
+            // The output is the full month name, a two-digit day and a four-digit year.
+            newsDateLabel.Text = DateTime.TryParse(item.Date, out DateTime date) ? date.ToString("MMMM dd, yyyy") : item.Date;
             newsContentLabel.Text = item.Content;
             // A new item starts scrolled to the top. scrollOffset and Top must be reset together,
             // or the next wheel step jumps.
@@ -1290,9 +1290,8 @@ namespace Metin2Patcher
             }
             catch (Exception)
             {
-                // This catches network errors, malformed JSON and an unreadable Date thrown inside
-                // DisplayNewsItem (Invoke rethrows it here). Only the content text changes; the
-                // title and date keep their previous text.
+                // This catches network errors and malformed JSON. Only the content text changes;
+                // the title and date keep their previous text.
                 if (this.InvokeRequired)
                 {
                     this.Invoke(new Action(() =>

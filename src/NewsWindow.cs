@@ -202,11 +202,11 @@ namespace Metin2Patcher
                 // next character.
                 titleLabel.UseMnemonic = false;
 
-                // DateTime.Parse uses the current culture and throws if Date is null or
-                // unparsable. The month abbreviation is also culture-dependent.
+                // DateTime.TryParse uses the current culture; a null or unparsable Date is shown
+                // as given. The month abbreviation is also culture-dependent.
                 Label dateLabel = new Label
                 {
-                    Text = DateTime.Parse(item.Date).ToString("MMM dd, yyyy"),
+                    Text = DateTime.TryParse(item.Date, out DateTime date) ? date.ToString("MMM dd, yyyy") : item.Date,
                     Location = new Point(10, 45),
                     Size = new Size(100, 15),
                     ForeColor = Color.LightGray,
@@ -271,7 +271,7 @@ namespace Metin2Patcher
 
             Label dateLabel = new Label
             {
-                Text = DateTime.Parse(item.Date).ToString("MMMM dd, yyyy"),
+                Text = DateTime.TryParse(item.Date, out DateTime date) ? date.ToString("MMMM dd, yyyy") : item.Date,
                 Location = new Point(10, 45),
                 Size = new Size(200, 20),
                 ForeColor = Color.LightGray,

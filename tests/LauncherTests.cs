@@ -131,6 +131,21 @@ namespace Metin2Patcher.Tests
         }
 
         [Fact]
+        public void NewsWithAnUnreadableDateIsShownWithTheDateAsGiven()
+        {
+            server.Routes["/api/news.php"] = System.Text.Encoding.UTF8.GetBytes(
+                "[{\"title\":\"New news\",\"date\":\"2026-12-01\",\"content\":\"new\",\"type\":\"news\"}," +
+                "{\"title\":\"Undated event\",\"date\":\"\",\"content\":\"undated\",\"type\":\"event\"}]");
+            var form = Start();
+
+            WaitFor(() => Application.OpenForms.OfType<NewsWindow>().Any(w => w.Visible));
+            ((Button)form.Controls["eventsButton"]).PerformClick();
+            Assert.Equal("Events: Undated event", Find(form, "newsTitleLabel").Text);
+            Assert.Equal("", Find(form, "newsDateLabel").Text);
+            Assert.Equal("undated", NewsContent(form));
+        }
+
+        [Fact]
         public void NewsWindowOpensBesideTheLauncherWithACardPerItem()
         {
             server.Routes["/api/news.php"] = System.Text.Encoding.UTF8.GetBytes(News);
