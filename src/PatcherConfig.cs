@@ -16,10 +16,12 @@ namespace Metin2Patcher
         /// </summary>
         public static Color GetColorFromName(string colorName)
         {
-            // Any exception from the lookup yields white instead of propagating to the caller.
+            // An unknown name, or any exception from the lookup, yields white instead of
+            // propagating to the caller.
             try
             {
-                return Color.FromName(colorName);
+                Color color = Color.FromName(colorName);
+                return color.IsKnownColor ? color : Color.White;
             }
             catch
             {
@@ -196,13 +198,17 @@ namespace Metin2Patcher
                     {
                         if (stream != null)
                         {
-                            // The decoded image is copied into a new Bitmap because GDI+ needs the
-                            // source stream for an image's whole lifetime, and the stream is
-                            // disposed when the using block ends. MakeTransparent then clears
-                            // every pixel whose colour matches the top-left pixel, not just the
-                            // corner, so any artwork that reuses that exact colour inside the
-                            // picture gets holes.
-                            Bitmap bitmap = new Bitmap(Image.FromStream(stream));
+                            // The decoded image is copied into a new Bitmap, and then disposed,
+                            // because GDI+ needs the source stream for an image's whole lifetime,
+                            // and the stream is disposed when the using block ends. MakeTransparent
+                            // then clears every pixel whose colour matches the top-left pixel, not
+                            // just the corner, so any artwork that reuses that exact colour inside
+                            // the picture gets holes.
+                            Bitmap bitmap;
+                            using (Image decoded = Image.FromStream(stream))
+                            {
+                                bitmap = new Bitmap(decoded);
+                            }
                             // Make the first pixel transparent
                             bitmap.MakeTransparent(bitmap.GetPixel(0, 0));
                             return bitmap;
