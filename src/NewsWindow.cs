@@ -307,6 +307,7 @@ namespace Metin2Patcher
             detailForm.Controls.AddRange(new Control[] { titleLabel, dateLabel, typeLabel, contentBox });
             // Modal and owned by this window, so CenterParent centers it over the news window.
             detailForm.ShowDialog(this);
+            detailForm.Dispose();
         }
 
         private void ApplyRoundedCorners()
