@@ -278,6 +278,8 @@ namespace Metin2Patcher
             // unchanged.
             if (controlsList.SelectedItem is ControlListItem item)
             {
+                // The earlier selection repaints without its border and handles.
+                selectedControl?.Invalidate();
                 selectedControl = item.Control;
                 UpdateInfoLabel();
                 HighlightControl(selectedControl);
@@ -533,9 +535,18 @@ namespace Metin2Patcher
                         break;
                 }
 
-                // Minimum size constraint
-                if (newBounds.Width < 10) newBounds.Width = 10;
-                if (newBounds.Height < 10) newBounds.Height = 10;
+                // Minimum size constraint. A left or top handle that has moved keeps the opposite
+                // edge where it was.
+                if (newBounds.Width < 10)
+                {
+                    if (newBounds.X != startBounds.X) newBounds.X = startBounds.Right - 10;
+                    newBounds.Width = 10;
+                }
+                if (newBounds.Height < 10)
+                {
+                    if (newBounds.Y != startBounds.Y) newBounds.Y = startBounds.Bottom - 10;
+                    newBounds.Height = 10;
+                }
 
                 // Snap to grid if enabled
                 if (snapToGridCheckBox.Checked)
@@ -686,10 +697,11 @@ namespace Metin2Patcher
 
                 if (openFileDialog.ShowDialog() == DialogResult.OK)
                 {
+                    Image img = null;
                     try
                     {
                         // Load the image
-                        Image img = Image.FromFile(openFileDialog.FileName);
+                        img = Image.FromFile(openFileDialog.FileName);
 
                         // Ask if user wants to resize window to image size
                         var result = MessageBox.Show(
@@ -709,8 +721,10 @@ namespace Metin2Patcher
                             previewForm.Size = new Size(img.Width, img.Height);
                         }
 
-                        // Apply background
+                        // Apply background, and release the one it replaces
+                        Image oldBackground = previewForm.BackgroundImage;
                         previewForm.BackgroundImage = img;
+                        oldBackground?.Dispose();
                         // ImageLayout.None draws the image at its own size from the top-left
                         // corner without stretching. This is why matching the window to the image
                         // matters.
@@ -734,6 +748,8 @@ namespace Metin2Patcher
                     }
                     catch (Exception ex)
                     {
+                        // An image that was not applied is released.
+                        if (img != previewForm.BackgroundImage) img?.Dispose();
                         MessageBox.Show($"Error loading image: {ex.Message}",
                             "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
@@ -749,7 +765,10 @@ namespace Metin2Patcher
                 ctrl.MouseDown -= Control_MouseDown;
                 ctrl.MouseMove -= Control_MouseMove;
                 ctrl.MouseUp -= Control_MouseUp;
+                ctrl.Paint -= Control_Paint;
             }
+            // The selected control repaints without its border and handles.
+            selectedControl?.Invalidate();
 
             base.OnFormClosing(e);
         }
