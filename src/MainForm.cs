@@ -209,7 +209,7 @@ namespace Metin2Patcher
             // null.
             ApplyVisibilitySettings();
 
-            var controls = new System.Collections.Generic.List<Control>
+            var controls = new List<Control>
             {
                 statusLabel, playButton, configButton, closeButton, minimizeButton
             };
@@ -385,8 +385,8 @@ namespace Metin2Patcher
             
             scrollOffset += scrollAmount;
             int maxScroll = Math.Max(0, newsContentLabel.Height - scrollablePanel.Height);
-            // The offset is kept in [-maxScroll, 0]. With the label's fixed 1000 px height and a
-            // 160 px viewport, maxScroll is 840. If the viewport is taller than the label,
+            // The offset is kept in [-maxScroll, 0]. With the label's fixed 1000 px height and an
+            // 80 px viewport, maxScroll is 920. If the viewport is taller than the label,
             // maxScroll is 0 and the text cannot move.
             scrollOffset = Math.Max(-maxScroll, Math.Min(0, scrollOffset));
             
