@@ -302,8 +302,7 @@ namespace Metin2Patcher
                 $"Size: W={selectedControl.Width}, H={selectedControl.Height}";
 
             // Generate config code
-            string configCode = GenerateConfigCode(selectedControl);
-            coordsTextBox.Text = configCode;
+            coordsTextBox.Text = GenerateConfigCode(selectedControl);
         }
 
         private string GenerateConfigCode(Control control)
