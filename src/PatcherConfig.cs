@@ -239,8 +239,8 @@ namespace Metin2Patcher
             // Current file progress bar
             public static Point CurrentProgressBarPosition => new Point(60, 420);
             /// <summary>
-            /// Applies to the rounded corners; with a 12 px bar height the radius exceeds half the
-            /// height.
+            /// Applies to the window's rounded corners; the progress bars use their own radius of
+            /// 6.
             /// </summary>
             public static int CornerRadius = 20;
             /// <summary>
@@ -274,7 +274,7 @@ namespace Metin2Patcher
             public static Point TotalProgressLabelPosition => new Point(60, 435);
             
             // Buttons
-            public static Size PlayButtonSize => new Size(210, 80);           // Exact training image size
+            public static Size PlayButtonSize => new Size(210, 80);           // Exact button image size
             /// <summary>
             /// Kept separate from ButtonWidth and ButtonHeight, so changing those does not resize
             /// this button.
